@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.ComponentModel;
-using Facebook;
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Awesomium.Core;
