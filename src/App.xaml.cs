@@ -50,9 +50,8 @@ namespace FlickrUploader
                     System.Windows.MessageBox.Show("Zilla is already running! ", "Zilla already running", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
                     current.GetType();
                     SetForegroundWindow(instance);
-                    // The constructor returns early, but startup continues to MainWindow because
-                    // nothing here shuts the application down.
-                    return;
+                    // This copy ends here, so only the first copy's main window stays open.
+                    Environment.Exit(0);
 
                 }
             }

@@ -40,7 +40,7 @@ namespace FlickrUploader
          private string selectedFolderName_ = "";
          bool isNewFolder = false;
 
-         readonly ManualResetEvent _busy = new ManualResetEvent(false);
+         readonly ManualResetEvent _busy = new ManualResetEvent(true);
 
          private string sourceRecvd = "";
          private string DestinationFolderToUpload = "";
@@ -67,8 +67,8 @@ namespace FlickrUploader
                  // progressBarP ends up referring to the XAML progress bar; the bar created on the
                  // line above is not kept.
                  progressBarP = progressBarForUpload;
-                 // Each new tile overwrites the global reference with its own event, so only the
-                 // most recently created tile's _busy is reachable through GlobalConstFile.
+                 // Each new tile overwrites the global reference with its own event. No upload
+                 // waits on it: each tile's upload loop waits on its own _busy.
                  GlobalConstFile._busy_global = _busy;
                  this.sourceRecvd = source;
               
@@ -314,7 +314,7 @@ namespace FlickrUploader
                                  {
                                      this.Dispatcher.Invoke(new Action(() =>
                                      {
-                                         lbl_showCountStatus.Content = "Finding files..." + listOfFilesToUpload.ToString();
+                                         lbl_showCountStatus.Content = "Finding files..." + listOfFilesToUpload.Count;
                                      }));
 
                                      string fileExtension = Path.GetExtension(currentFile);
@@ -789,6 +789,7 @@ namespace FlickrUploader
                      {
                          try
                          {
+                             _busy.WaitOne();
 
                              // startClicked is re-read before every file, so clearing it stops the
                              // run after the current upload finishes, not mid-file.
@@ -872,6 +873,7 @@ namespace FlickrUploader
                      {
                          try
                          {
+                             _busy.WaitOne();
                              if (GlobalConstFile.startClicked)
                              {
 
@@ -1211,9 +1213,8 @@ namespace FlickrUploader
                               img_PausePlay.ToolTip = "Click to Resume upload.";
                               progressBarP.IsIndeterminate = false;
                      }));
-                     // PauseWorker resets the shared _busy event. Because
-                     // GlobalConstFile._busy_global refers to the event of the last tile
-                     // constructed, pausing one tile can affect waiters on another.
+                     // PauseWorker resets this tile's _busy event, so its upload loop holds
+                     // before the next file until StartWorker sets it again.
                      PauseWorker();
                  }
                  else if (img_PausePlay.Source.ToString() == "pack://application:,,,/Soltetix;component/Images/play.png")
