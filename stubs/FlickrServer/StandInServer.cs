@@ -64,26 +64,23 @@ namespace FlickrServer
                 string path = context.Request.Url.AbsolutePath;
                 string contentType = "text/xml";
                 string answer;
-                lock (this)
+                if (path == "/services/rest/")
+                    answer = Rest(Arguments(context.Request));
+                else if (path == "/services/upload/")
+                    answer = Upload(Multipart(context.Request));
+                else if (path == "/services/auth/")
                 {
-                    if (path == "/services/rest/")
-                        answer = Rest(Arguments(context.Request));
-                    else if (path == "/services/upload/")
-                        answer = Upload(Multipart(context.Request));
-                    else if (path == "/services/auth/")
-                    {
-                        contentType = "text/html";
-                        answer = "<html><body>Signed in to the stand-in as " + WebUtility.HtmlEncode(userName) + ".</body></html>";
-                    }
-                    else
-                    {
-                        NameValueCollection sent = Arguments(context.Request);
-                        if (!Posts.ContainsKey(path))
-                            Posts[path] = new List<NameValueCollection>();
-                        Posts[path].Add(sent);
-                        contentType = "application/json";
-                        answer = JsonConvert.SerializeObject(sent.AllKeys.ToDictionary(key => key, key => sent[key]));
-                    }
+                    contentType = "text/html";
+                    answer = "<html><body>Signed in to the stand-in as " + WebUtility.HtmlEncode(userName) + ".</body></html>";
+                }
+                else
+                {
+                    NameValueCollection sent = Arguments(context.Request);
+                    if (!Posts.ContainsKey(path))
+                        Posts[path] = new List<NameValueCollection>();
+                    Posts[path].Add(sent);
+                    contentType = "application/json";
+                    answer = JsonConvert.SerializeObject(sent.AllKeys.ToDictionary(key => key, key => sent[key]));
                 }
                 byte[] bytes = Encoding.UTF8.GetBytes(answer);
                 context.Response.ContentType = contentType;
