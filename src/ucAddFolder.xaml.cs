@@ -122,6 +122,7 @@ namespace FlickrUploader
                  bgw_UploadToFlickrEachFolder.DoWork += new System.ComponentModel.DoWorkEventHandler(bgw_UploadToFlickrEachFolder_DoWork);
                  bgw_UploadToFlickrEachFolder.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(bgw_UploadToFlickrEachFolder_RunWorkerCompleted);
                  bgw_UploadToFlickrEachFolder.WorkerSupportsCancellation = true;
+                 this.Unloaded += new RoutedEventHandler(UserControl_Unloaded);
 
                  bgw_putIntoLogEntries = new System.ComponentModel.BackgroundWorker();
                  bgw_putIntoLogEntries.DoWork += new System.ComponentModel.DoWorkEventHandler(bgw_putIntoLogEntries_DoWork);
@@ -185,6 +186,22 @@ namespace FlickrUploader
                  // ShouldEnable is set on pause as it is at the end of a run and on removal.
                  GlobalConstFile.ShouldEnable = true;
                  _busy.Reset();
+             }
+             catch (Exception ex)
+             {
+                 if(GlobalConstFile.ShowCatchException)
+                     MessageBox.Show(ex.ToString());
+             }
+         }
+
+         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+         {
+             try
+             {
+                 // A tile that leaves the window ends its upload run after the current file; a
+                 // paused run is let go so that it reaches the cancellation check.
+                 bgw_UploadToFlickrEachFolder.CancelAsync();
+                 StartWorker();
              }
              catch (Exception ex)
              {
@@ -790,6 +807,8 @@ namespace FlickrUploader
                          try
                          {
                              _busy.WaitOne();
+                             if (bgw_UploadToFlickrEachFolder.CancellationPending)
+                                 break;
 
                              // startClicked is re-read before every file, so clearing it stops the
                              // run after the current upload finishes, not mid-file.
@@ -874,6 +893,8 @@ namespace FlickrUploader
                          try
                          {
                              _busy.WaitOne();
+                             if (bgw_UploadToFlickrEachFolder.CancellationPending)
+                                 break;
                              if (GlobalConstFile.startClicked)
                              {
 
