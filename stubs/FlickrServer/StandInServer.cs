@@ -1,7 +1,9 @@
 // Stand-in server for Flickr's API and sign-in, and for the program's log, push and account
-// endpoints. State lives in memory. Sign-in is not rebuilt: every frob it issued is granted to its
-// one user, named on the command line.
-//   FlickrServer.exe PORT API_KEY SHARED_SECRET USER_ID USER_NAME
+// endpoints. State lives in memory. Sign-in is not rebuilt: its page only asks its one user, named
+// on the command line, to authorize the app, and every frob it issued is granted to that user.
+// HOST_NAME, when given, is a name it also answers for on the same port (such as Flickr's, pointed
+// at this machine by the hosts file).
+//   FlickrServer.exe PORT API_KEY SHARED_SECRET USER_ID USER_NAME [HOST_NAME]
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -32,18 +34,20 @@ namespace FlickrServer
 
         public static void Main(string[] args)
         {
-            new StandInServer(int.Parse(args[0]), args[1], args[2], args[3], args[4]);
+            new StandInServer(int.Parse(args[0]), args[1], args[2], args[3], args[4], args.Length > 5 ? args[5] : null);
             Console.WriteLine("Listening on http://127.0.0.1:" + args[0] + "/ ; press Enter to stop.");
             Console.ReadLine();
         }
 
-        public StandInServer(int port, string apiKey, string sharedSecret, string userId, string userName)
+        public StandInServer(int port, string apiKey, string sharedSecret, string userId, string userName, string hostName = null)
         {
             this.apiKey = apiKey;
             this.sharedSecret = sharedSecret;
             this.userId = userId;
             this.userName = userName;
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            if (hostName != null)
+                listener.Prefixes.Add("http://" + hostName + ":" + port + "/");
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
@@ -71,7 +75,7 @@ namespace FlickrServer
                 else if (path == "/services/auth/")
                 {
                     contentType = "text/html";
-                    answer = "<html><body>Signed in to the stand-in as " + WebUtility.HtmlEncode(userName) + ".</body></html>";
+                    answer = Authorize(context.Request);
                 }
                 else
                 {
@@ -87,6 +91,20 @@ namespace FlickrServer
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
             }
+        }
+
+        /// <summary>
+        /// The sign-in page: a GET asks the one user to authorize the app with a button whose form
+        /// posts the frob back here; that POST answers that the app is authorized.
+        /// </summary>
+        private string Authorize(HttpListenerRequest request)
+        {
+            NameValueCollection args = Arguments(request);
+            if (request.HttpMethod == "POST")
+                return "<html><body><p>You have authorized the app.</p></body></html>";
+            return "<html><body><p>Signed in as " + WebUtility.HtmlEncode(userName) + ". The app asks for access to your photos and albums.</p>" +
+                "<form method=\"post\" action=\"/services/auth/\"><input type=\"hidden\" name=\"frob\" value=\"" + WebUtility.HtmlEncode(args["frob"]) + "\" />" +
+                "<input type=\"submit\" value=\"Authorize\" /></form></body></html>";
         }
 
         private static NameValueCollection Arguments(HttpListenerRequest request)
