@@ -87,6 +87,8 @@ namespace FlickrUploader
             {
                 if (GlobalConstFile.ShowCatchException)
                     System.Windows.MessageBox.Show(ex.ToString());
+                else
+                    System.Windows.MessageBox.Show("Flickr sign-in could not start: " + ex.Message, "Flickr Authentication", MessageBoxButton.OK, MessageBoxImage.Error);
 
             }
         }
@@ -129,15 +131,13 @@ namespace FlickrUploader
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url.ToString());
 
-            // Get the response.
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-            StreamReader reader = new StreamReader(response.GetResponseStream());
             string responseStr = string.Empty;
-
-            responseStr = reader.ReadToEnd();
-
-            reader.Close();
+            // Get the response.
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+            {
+                responseStr = reader.ReadToEnd();
+            }
 
             XmlDocument xmlProducts = new XmlDocument();
             xmlProducts.LoadXml(responseStr);
@@ -219,6 +219,8 @@ namespace FlickrUploader
             {
                 if (GlobalConstFile.ShowCatchException)
                     System.Windows.MessageBox.Show(ex.ToString());
+                else
+                    System.Windows.MessageBox.Show("The account could not be connected: " + ex.Message, "Flickr Authentication", MessageBoxButton.OK, MessageBoxImage.Error);
 
             }
         }

@@ -40,6 +40,8 @@ namespace FlickrUploader
             {
                 if (GlobalConstFile.ShowCatchException)
                     MessageBox.Show(ex.ToString());
+                else
+                    MessageBox.Show("Sub-folders could not be added: " + ex.Message, "Add sub-folders", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
     }

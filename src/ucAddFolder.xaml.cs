@@ -1303,6 +1303,8 @@ namespace FlickrUploader
              {
                  if(GlobalConstFile.ShowCatchException)
                      MessageBox.Show(ex.ToString());
+                 else
+                     MessageBox.Show("Sub-folders could not be added: " + ex.Message, "Add sub-folders", MessageBoxButton.OK, MessageBoxImage.Error);
              }
          }
 
@@ -1400,6 +1402,7 @@ namespace FlickrUploader
              }
              catch (Exception ex)
              {
+                 MessageBox.Show("Sub-folders could not be added: " + ex.Message, "Add sub-folders", MessageBoxButton.OK, MessageBoxImage.Error);
              }
          }
 
@@ -1412,6 +1415,7 @@ namespace FlickrUploader
              }
              catch (Exception ex)
              {
+                 MessageBox.Show("Sub-folders could not be added: " + ex.Message, "Add sub-folders", MessageBoxButton.OK, MessageBoxImage.Error);
              }
          }
 
