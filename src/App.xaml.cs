@@ -48,7 +48,6 @@ namespace FlickrUploader
                         ShowWindowAsync(instance, SW_RESTORE);
                     }
                     System.Windows.MessageBox.Show("Zilla is already running! ", "Zilla already running", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
-                    current.GetType();
                     SetForegroundWindow(instance);
                     // This copy ends here, so only the first copy's main window stays open.
                     Environment.Exit(0);

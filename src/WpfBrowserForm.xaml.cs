@@ -31,7 +31,7 @@ namespace FlickrUploader
         /// Holds the frob from FlickrAuthentication; the frob that AuthGetToken trades for the
         /// token must be this same one, so no other sign-in may start in between.
         /// </summary>
-        private string tempFlickrOb = "";
+        private string tempFlickrFrob = "";
         private string callingWindowP = "";
         private MainWindow mainFrm;
         /// <summary>
@@ -76,8 +76,8 @@ namespace FlickrUploader
                 grid_AwsmBrowser.Visibility = System.Windows.Visibility.Visible;
                 // Delete-level permission is asked for. The frob is kept for the token exchange
                 // that follows a completed sign-in.
-                tempFlickrOb = GlobalConstFile.myFlickr.AuthGetFrob();
-                string sURL = GlobalConstFile.myFlickr.AuthCalcUrl(tempFlickrOb, AuthLevel.Delete);
+                tempFlickrFrob = GlobalConstFile.myFlickr.AuthGetFrob();
+                string sURL = GlobalConstFile.myFlickr.AuthCalcUrl(tempFlickrFrob, AuthLevel.Delete);
                 this.Title = "Flickr Authentication";
                 webBrowser_Awesomium.Source = new Uri(sURL);
 
@@ -121,7 +121,6 @@ namespace FlickrUploader
             args.Add("method", "flickr.auth.getToken");
             args.Add("frob", frob);
             args["api_key"] =GlobalConstFile.flickr_ApiKey;
-            string methodName = args["method"];
             Uri url = null;
             if (!String.IsNullOrEmpty(GlobalConstFile.flickr_SharedSecret))
             {
@@ -139,18 +138,18 @@ namespace FlickrUploader
                 responseStr = reader.ReadToEnd();
             }
 
-            XmlDocument xmlProducts = new XmlDocument();
-            xmlProducts.LoadXml(responseStr);
+            XmlDocument xmlResponse = new XmlDocument();
+            xmlResponse.LoadXml(responseStr);
 
             // Converting XML to JSON turns attributes into "@"-prefixed keys, which is why nsid
             // and username are read as "@nsid" and "@username".
-            string jsonText = JsonConvert.SerializeXmlNode(xmlProducts);
+            string jsonText = JsonConvert.SerializeXmlNode(xmlResponse);
             JObject jsonObject = JObject.Parse(jsonText);
-            string[] TokenUI =new string[3] ;
-            TokenUI[0] = jsonObject["rsp"]["auth"]["user"]["@nsid"].ToString();
-            TokenUI[1] = jsonObject["rsp"]["auth"]["token"].ToString();
-            TokenUI[2] = jsonObject["rsp"]["auth"]["user"]["@username"].ToString();
-            return TokenUI;
+            string[] tokenInfo =new string[3] ;
+            tokenInfo[0] = jsonObject["rsp"]["auth"]["user"]["@nsid"].ToString();
+            tokenInfo[1] = jsonObject["rsp"]["auth"]["token"].ToString();
+            tokenInfo[2] = jsonObject["rsp"]["auth"]["user"]["@username"].ToString();
+            return tokenInfo;
         }
         
 
@@ -170,10 +169,10 @@ namespace FlickrUploader
                 }
                 else if (str.ToUpper().Equals("https://www.flickr.com/services/auth/".ToUpper()) || str.ToUpper().Equals("http://www.flickr.com/services/auth/".ToUpper()) || str.ToUpper().Equals("http://www.dravotia.com".ToUpper()))
                 {
-                    string[] Flickr_User_Token = AuthGetToken(tempFlickrOb);
-                    GlobalConstFile.Flickr_User_ID = Flickr_User_Token[0].ToString();
-                    GlobalConstFile.Flickr_User_Token = Flickr_User_Token[1].ToString();
-                    GlobalConstFile.Flickr_User_Name = Flickr_User_Token[2].ToString();
+                    string[] tokenInfo = AuthGetToken(tempFlickrFrob);
+                    GlobalConstFile.Flickr_User_ID = tokenInfo[0];
+                    GlobalConstFile.Flickr_User_Token = tokenInfo[1];
+                    GlobalConstFile.Flickr_User_Name = tokenInfo[2];
 
                    
 
@@ -187,15 +186,15 @@ namespace FlickrUploader
                         GlobalConstFile.myFlickr.AuthToken = GlobalConstFile.Flickr_User_Token;
 
                         GlobalConstFile.updateAccountInfoInMainDB(GlobalConstFile.FlickrUploader_UserEmail, GlobalConstFile.Flickr_User_Name, GlobalConstFile.Flickr_User_ID);
-                        JObject o = GlobalConstFile.NurturePush(GlobalConstFile.FlickrUploader_UserEmail, GlobalConstFile.tag_accountConnected);
+                        GlobalConstFile.NurturePush(GlobalConstFile.FlickrUploader_UserEmail, GlobalConstFile.tag_accountConnected);
                         if (callingWindowP.ToUpper() == "NEW")
                         {
-                            mainFrm.AddNewAccountToList(Flickr_User_Token[2].ToString(), "NEW");
+                            mainFrm.AddNewAccountToList(tokenInfo[2], "NEW");
                             mainFrm.GetAddedFolders_exist("folder");
                         }
                         else if (callingWindowP.ToUpper() == "OLD")
                         {
-                            mainFrm.AddNewAccountToList(Flickr_User_Token[2].ToString(), "OLD");
+                            mainFrm.AddNewAccountToList(tokenInfo[2], "OLD");
                             mainFrm.GetAddedFolders_exist("folder");
                         }
                         
