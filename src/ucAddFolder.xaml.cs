@@ -63,9 +63,6 @@ namespace FlickrUploader
                  this.mainFrm = MainLoc;
                  this.isNewFolder = IsNewFolder;
 
-                 progressBarP = new System.Windows.Controls.ProgressBar();
-                 // progressBarP ends up referring to the XAML progress bar; the bar created on the
-                 // line above is not kept.
                  progressBarP = progressBarForUpload;
                  // Each new tile overwrites the global reference with its own event. No upload
                  // waits on it: each tile's upload loop waits on its own _busy.
@@ -86,17 +83,17 @@ namespace FlickrUploader
 
                  ///checks whether the user has given or changed the destination name for this folder
 
-                     string destinationQuery1 = "Select DestinationToUpload from folderAndAccountInfo where folderOrUserName='" + selectedFolderName_.Replace("'","''")+ "' and folderFullPath='" + this.fullFolderPathToShow.Replace("'", "''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "'";
-                     object destinationField1 = pbmSqliteHelper.scalarQuery(destinationQuery1);
-                     if (destinationField1.ToString() != "")
+                     string destinationQuery = "Select DestinationToUpload from folderAndAccountInfo where folderOrUserName='" + selectedFolderName_.Replace("'","''")+ "' and folderFullPath='" + this.fullFolderPathToShow.Replace("'", "''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "'";
+                     object destinationField = pbmSqliteHelper.scalarQuery(destinationQuery);
+                     if (destinationField.ToString() != "")
                      {
                          // A stored destination overrides the folder name; an empty stored value
                          // falls back to the folder name.
-                         DestinationFolderToUpload = destinationField1.ToString();
+                         DestinationFolderToUpload = destinationField.ToString();
                          this.Dispatcher.Invoke(new Action(() =>
                          {
                              this.lbl_DestinationfolderName.Visibility = Visibility.Visible;
-                             this.lbl_DestinationfolderName.Text = destinationField1.ToString();
+                             this.lbl_DestinationfolderName.Text = destinationField.ToString();
                          }));
                      }
                      else
@@ -283,8 +280,7 @@ namespace FlickrUploader
                      }));
 
                      //get all sub-folders which this folder contains ... and add to file-to-upload
-                     DataTable dt = new DataTable();
-                     dt = this.getSubFoldersList(fullFolderPathToShow);
+                     DataTable dt = this.getSubFoldersList(fullFolderPathToShow);
                      if (dt.Rows.Count > 0)
                      {
                          for (int i = 0; i < dt.Rows.Count; i++)
@@ -323,9 +319,9 @@ namespace FlickrUploader
                              // Files are ordered by byte length with a FileInfo per file.
                              // Directory.GetFiles is not recursive, so only folders listed in
                              // selectedFolderPaths are scanned.
-                             var files1 = Directory.GetFiles(selectedFolderPaths[c].ToString()).OrderBy(f => new FileInfo(f).Length);
+                             var files = Directory.GetFiles(selectedFolderPaths[c]).OrderBy(f => new FileInfo(f).Length);
 
-                             foreach (string currentFile in files1)
+                             foreach (string currentFile in files)
                              {
                                  try
                                  {
@@ -373,8 +369,8 @@ namespace FlickrUploader
                              // Each entry therefore holds the running list of all files found so
                              // far, not only that folder's files. Removing the sharing changes
                              // what dictAlbumAndFilePath_Loc readers see.
-                             string key = new DirectoryInfo(selectedFolderPaths[c].ToString()).Name;
-                             dictAlbumAndFilePath_Loc[key.ToString()] = listOfFilesToUpload;
+                             string key = new DirectoryInfo(selectedFolderPaths[c]).Name;
+                             dictAlbumAndFilePath_Loc[key] = listOfFilesToUpload;
                          }
                          catch (Exception ex)
                          {
@@ -409,8 +405,7 @@ namespace FlickrUploader
                              // branch must append it or the SQL is malformed.
                              string queryFinal = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='photo' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and (DestinationToUpload='" + DestinationFolderToUpload.Replace("'", "''") + "'";
                              string queryVideoFinal = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='video' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and (DestinationToUpload='" + DestinationFolderToUpload.Replace("'", "''") + "'";
-                             DataTable dt = new DataTable();
-                             dt = this.getSubFoldersList(fullFolderPathToShow);
+                             DataTable dt = this.getSubFoldersList(fullFolderPathToShow);
                              if (dt.Rows.Count > 0)
                              {
                                  for (int i = 0; i < dt.Rows.Count; i++)
@@ -469,8 +464,7 @@ namespace FlickrUploader
                          {
                              this.Dispatcher.Invoke(new Action(() =>
                              {
-                                 int uploadedph = Convert.ToInt32(objPhoto);
-                                 this.uploadedPhCount = uploadedph;
+                                 this.uploadedPhCount = Convert.ToInt32(objPhoto);
                                  // Both callbacks rebuild the full label. The first uses the video
                                  // count as it stood before this scan, and the second corrects it.
                                  this.lbl_showCountStatus.Content = this.uploadedPhCount + "/" + photoFileTemp + " photos & " + this.uploadedVdCount + "/" + videoFileTemp + " videos";
@@ -480,8 +474,7 @@ namespace FlickrUploader
                          {
                              this.Dispatcher.Invoke(new Action(() =>
                              {
-                                 int uploadedvd = Convert.ToInt32(objVideo);
-                                 this.uploadedVdCount = uploadedvd;
+                                 this.uploadedVdCount = Convert.ToInt32(objVideo);
                                  this.lbl_showCountStatus.Content = this.uploadedPhCount + "/" + photoFileTemp + " photos & " + this.uploadedVdCount + "/" + videoFileTemp + " videos";
                              }));
                          }
@@ -531,7 +524,7 @@ namespace FlickrUploader
          {
              try
              {
-                 object fieldphotoId = null;
+                 object field = null;
 
                  if (checkFolderContainsSubFolderAdded(fullFolderPathToShow))
                  {
@@ -541,25 +534,25 @@ namespace FlickrUploader
                          // DestinationToUpload. A file recorded under any album for this folder
                          // path counts as uploaded.
                          string query = "select filePath from uploadStatus where filePath='" + filePath.Replace("'","''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''") + "'";
-                         fieldphotoId = pbmSqliteHelper.scalarQuery(query);
+                         field = pbmSqliteHelper.scalarQuery(query);
                      }
                      else if (DestinationFolderToUpload.ToUpper() != this.selectedFolderName_.ToUpper())
                      {
                          string query = "select filePath from uploadStatus where filePath='" + filePath.Replace("'","''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and DestinationToUpload='" + DestinationFolderToUpload.Replace("'","''") + "' "
                                          + " and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''") + "'";
-                         fieldphotoId = pbmSqliteHelper.scalarQuery(query);
+                         field = pbmSqliteHelper.scalarQuery(query);
                      }
                  }
                  else
                  {
                      string query = "select filePath from uploadStatus where filePath='" + filePath.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and DestinationToUpload='" + DestinationFolderToUpload.Replace("'","''") + "' "
                                      + " and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''") + "'";
-                     fieldphotoId = pbmSqliteHelper.scalarQuery(query);
+                     field = pbmSqliteHelper.scalarQuery(query);
                  }
 
                  // Any row for the path counts, whatever its uploaded flag. A recorded but
                  // unfinished upload is therefore treated as done and skipped.
-                 if (fieldphotoId != null)
+                 if (field != null)
                  {
                      return true;
                  }
@@ -602,15 +595,14 @@ namespace FlickrUploader
          {
              try
              {
-                 object fieldphotoId = null;
+                 object field = null;
                  if (checkFolderContainsSubFolderAdded(fullFolderPathToShow))
                  {
                      if (DestinationFolderToUpload.ToUpper() == this.selectedFolderName_.ToUpper())
                      {
                          string queryFinal = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='photo' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and (DestinationToUpload='" + DestinationFolderToUpload.Replace("'","''")+ "'";
 
-                         DataTable dt = new DataTable();
-                         dt = this.getSubFoldersList(fullFolderPathToShow);
+                         DataTable dt = this.getSubFoldersList(fullFolderPathToShow);
                          if (dt.Rows.Count > 0)
                          {
 
@@ -633,21 +625,21 @@ namespace FlickrUploader
                          {
                              queryFinal = queryFinal + ")";
                          }
-                         fieldphotoId = pbmSqliteHelper.scalarQuery(queryFinal);
+                         field = pbmSqliteHelper.scalarQuery(queryFinal);
                      }
                      else if (DestinationFolderToUpload.ToUpper() != this.selectedFolderName_.ToUpper())
                      {
                          string query = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='photo' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and DestinationToUpload='" + DestinationFolderToUpload.Replace("'","''")+ "'";
-                         fieldphotoId = pbmSqliteHelper.scalarQuery(query);
+                         field = pbmSqliteHelper.scalarQuery(query);
                      }
                  }
                  else {
                        string query = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='photo' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and DestinationToUpload='" + DestinationFolderToUpload.Replace("'","''")+ "'";
-                 fieldphotoId = pbmSqliteHelper.scalarQuery(query);
+                 field = pbmSqliteHelper.scalarQuery(query);
                  }
                  // If the query returned null, ToString throws and the catch reports 0. A count of
                  // 0 is also what a failed query gives.
-                 return Convert.ToInt32(fieldphotoId.ToString());
+                 return Convert.ToInt32(field.ToString());
              }
              catch (Exception ex)
              {
@@ -661,15 +653,14 @@ namespace FlickrUploader
          {
              try
              {
-                 object fieldphotoId = null;
+                 object field = null;
                  if (checkFolderContainsSubFolderAdded(fullFolderPathToShow))
                  {
                      if (DestinationFolderToUpload.ToUpper() == this.selectedFolderName_.ToUpper())
                      {
                          string queryFinal = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='video' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and (DestinationToUpload='" + DestinationFolderToUpload.Replace("'","''")+ "'";
 
-                         DataTable dt = new DataTable();
-                         dt = this.getSubFoldersList(fullFolderPathToShow);
+                         DataTable dt = this.getSubFoldersList(fullFolderPathToShow);
                          if (dt.Rows.Count > 0)
                          {
 
@@ -692,19 +683,19 @@ namespace FlickrUploader
                          {
                              queryFinal = queryFinal + ")";
                          }
-                         fieldphotoId = pbmSqliteHelper.scalarQuery(queryFinal);
+                         field = pbmSqliteHelper.scalarQuery(queryFinal);
                      }
                      else if (DestinationFolderToUpload.ToUpper() != this.selectedFolderName_.ToUpper())
                      {
                          string queryFinal = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='video' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and DestinationToUpload='" + DestinationFolderToUpload.Replace("'","''")+ "'";
-                         fieldphotoId = pbmSqliteHelper.scalarQuery(queryFinal);
+                         field = pbmSqliteHelper.scalarQuery(queryFinal);
                      }
                  }
                  else {
                        string query = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='video' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and DestinationToUpload='" + DestinationFolderToUpload.Replace("'","''")+ "'";
-                 fieldphotoId = pbmSqliteHelper.scalarQuery(query);
+                 field = pbmSqliteHelper.scalarQuery(query);
                  }
-                 return Convert.ToInt32(fieldphotoId.ToString());
+                 return Convert.ToInt32(field.ToString());
              }
              catch (Exception ex)
              {
@@ -763,12 +754,12 @@ namespace FlickrUploader
                  liFilesPhotoTemp.Clear();
                  if (e.Argument != null)
                  {
-                     string receivedGarg = e.Argument.ToString();
+                     string receivedArg = e.Argument.ToString();
                      // Expects exactly the "photos,videos" string built in
                      // bgw_getFilesFromFolder_DoWork. A missing comma throws here and the whole
                      // upload run ends in the outer catch.
-                     string photoArg = receivedGarg.Split(',')[0];
-                     string videoArg = receivedGarg.Split(',')[1];
+                     string photoArg = receivedArg.Split(',')[0];
+                     string videoArg = receivedArg.Split(',')[1];
                      photoCount_full = Convert.ToInt32(photoArg);
                      videoCount_full = Convert.ToInt32(videoArg);
                  }
@@ -993,8 +984,8 @@ namespace FlickrUploader
                  if (!bgw_getAllCountAndUpdate.IsBusy)
                      bgw_getAllCountAndUpdate.RunWorkerAsync();  //to update local count table if something is left behind
 
-                 object fieldPhotoId = null;
-                 object fieldVideoId = null;
+                 object objPhoto = null;
+                 object objVideo = null;
                  if (checkFolderContainsSubFolderAdded(fullFolderPathToShow))
                  {
                      if (DestinationFolderToUpload.ToUpper() == this.selectedFolderName_.ToUpper())
@@ -1002,8 +993,7 @@ namespace FlickrUploader
                          string queryPhotoFinal = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='photo' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and (DestinationToUpload='" + DestinationFolderToUpload.Replace("'","''")+ "'";
                          string queryVideoFinal = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='video' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and (DestinationToUpload='" + DestinationFolderToUpload.Replace("'","''")+ "'";
 
-                         DataTable dt = new DataTable();
-                         dt = this.getSubFoldersList(fullFolderPathToShow);
+                         DataTable dt = this.getSubFoldersList(fullFolderPathToShow);
                          if (dt.Rows.Count > 0)
                          {
 
@@ -1030,27 +1020,27 @@ namespace FlickrUploader
                              queryPhotoFinal = queryPhotoFinal + ")";
                              queryVideoFinal = queryVideoFinal + ")";
                          }
-                         fieldPhotoId = pbmSqliteHelper.scalarQuery(queryPhotoFinal);
-                         fieldVideoId = pbmSqliteHelper.scalarQuery(queryVideoFinal);
+                         objPhoto = pbmSqliteHelper.scalarQuery(queryPhotoFinal);
+                         objVideo = pbmSqliteHelper.scalarQuery(queryVideoFinal);
 
 
                      }
                      else if (DestinationFolderToUpload.ToUpper() != this.selectedFolderName_.ToUpper())
                      {
                          string queryPhoto = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='photo' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and DestinationToUpload='"+ DestinationFolderToUpload.Replace("'","''") +"'";
-                         fieldPhotoId = pbmSqliteHelper.scalarQuery(queryPhoto);
+                         objPhoto = pbmSqliteHelper.scalarQuery(queryPhoto);
 
                          string queryVideo = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='video' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and DestinationToUpload='"+ DestinationFolderToUpload.Replace("'","''") +"'";
-                         fieldVideoId = pbmSqliteHelper.scalarQuery(queryVideo);
+                         objVideo = pbmSqliteHelper.scalarQuery(queryVideo);
                      }
                  }
                  else
                  {
                      string queryPhoto = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='photo' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and DestinationToUpload='"+ DestinationFolderToUpload.Replace("'","''")+ "'";
-                     fieldPhotoId = pbmSqliteHelper.scalarQuery(queryPhoto);
+                     objPhoto = pbmSqliteHelper.scalarQuery(queryPhoto);
 
                      string queryVideo = "select count(filePath) from uploadStatus where uploaded='1' and photoOrVideo='video' and photoId <>'' and photosetId<>'' and folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "' and userId='"+GlobalConstFile.Flickr_User_ID+"' and DestinationToUpload='"+ DestinationFolderToUpload.Replace("'","''") +"'";
-                     fieldVideoId = pbmSqliteHelper.scalarQuery(queryVideo);
+                     objVideo = pbmSqliteHelper.scalarQuery(queryVideo);
                  }
 
 
@@ -1058,9 +1048,7 @@ namespace FlickrUploader
                  {
                      // Convert.ToInt32 of a null object gives 0, so a query that returned nothing
                      // shows as 0 uploaded rather than failing.
-                     int fieldPhotoIdInt = Convert.ToInt32(fieldPhotoId);
-                     int fieldVideoIdInt = Convert.ToInt32(fieldVideoId);
-                     lbl_showCountStatus.Content = fieldPhotoIdInt + "/" + photoCount_full + " photos & " + fieldVideoIdInt + "/" + videoCount_full + " videos";
+                     lbl_showCountStatus.Content = Convert.ToInt32(objPhoto) + "/" + photoCount_full + " photos & " + Convert.ToInt32(objVideo) + "/" + videoCount_full + " videos";
                  }));
              }
              catch (Exception ex)
@@ -1142,11 +1130,11 @@ namespace FlickrUploader
              mainFrm.loadFlickrAlbum_ToChoose();
          }
 
-         public bool checkFolderIsPused(string folderName, string folderFulPath)
+         public bool checkFolderIsPaused(string folderName, string folderFullPath)
          {
              try
              {
-                 string query = "select isPaused from folderAndAccountInfo where folderOrUserName='" + folderName.Replace("'","''")+ "' and folderFullPath='" + folderFulPath.Replace("'","''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "'";
+                 string query = "select isPaused from folderAndAccountInfo where folderOrUserName='" + folderName.Replace("'","''")+ "' and folderFullPath='" + folderFullPath.Replace("'","''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "'";
                  object field = pbmSqliteHelper.scalarQuery(query);
                  // Here any value except "FALSE" reads as paused, and a null result throws into
                  // the catch, which returns false (not paused).
@@ -1217,9 +1205,6 @@ namespace FlickrUploader
              string query = "";
              try
              {
-                 string getfolderName = this.selectedFolderName_;
-                 string getFullPath = this.fullFolderPathToShow;
-
                  // The pause state is read back from the image's pack URI. The comparison is
                  // exact, so the URIs used in XAML and in these branches must match character for
                  // character.
@@ -1227,7 +1212,7 @@ namespace FlickrUploader
                  {
                      this.img_PausePlay.Source = new BitmapImage(new Uri("pack://application:,,,/Soltetix;component/Images/play.png"));
 
-                     query = "update folderAndAccountInfo set isPaused=1 where folderOrUserName='" + getfolderName.Replace("'", "''") + "' and folderFullPath='" + getFullPath.Replace("'", "''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "'";
+                     query = "update folderAndAccountInfo set isPaused=1 where folderOrUserName='" + selectedFolderName_.Replace("'", "''") + "' and folderFullPath='" + fullFolderPathToShow.Replace("'", "''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "'";
                      this.Dispatcher.Invoke(new Action(() =>
                      {
                      lbl_showCountStatus.Content = "Upload is paused.";
@@ -1243,7 +1228,7 @@ namespace FlickrUploader
                      this.img_PausePlay.Source = new BitmapImage(new Uri("pack://application:,,,/Soltetix;component/Images/pauseP.png"));
                      img_PausePlay.ToolTip = "Click to Pause upload.";
                      progressBarP.IsIndeterminate = true;
-                     query = "update folderAndAccountInfo set isPaused=0 where folderOrUserName='" + getfolderName.Replace("'", "''") + "' and folderFullPath='" + getFullPath.Replace("'", "''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "'";
+                     query = "update folderAndAccountInfo set isPaused=0 where folderOrUserName='" + selectedFolderName_.Replace("'", "''") + "' and folderFullPath='" + fullFolderPathToShow.Replace("'", "''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "'";
 
 
                      StartWorker();
@@ -1255,7 +1240,7 @@ namespace FlickrUploader
                  }
                  // If the image matched neither URI, query is still empty and that empty string is
                  // sent to the database helper.
-                 int updateFolderPasueStatus = pbmSqliteHelper.insertDeleteUpdateQuery(query);
+                 pbmSqliteHelper.insertDeleteUpdateQuery(query);
              }
              catch (Exception ex)
              {
@@ -1274,11 +1259,10 @@ namespace FlickrUploader
                                         MessageBoxButton.OK, MessageBoxImage.Information);
                      return; 
                  }
-                 string arg = "byicon";
                  // The "byicon" argument is passed but bgw_getFilesFromFolder_DoWork never reads
                  // e.Argument, so this behaves like any other rescan.
                  if (!bgw_getFilesFromFolder.IsBusy)
-                     bgw_getFilesFromFolder.RunWorkerAsync(arg);
+                     bgw_getFilesFromFolder.RunWorkerAsync("byicon");
              }
              catch (Exception ex)
              {
@@ -1328,22 +1312,19 @@ namespace FlickrUploader
                      }
                  }
 
-                 string folderName1 = this.selectedFolderName_;
-                 string fullPath1 = this.fullFolderPathToShow;
-
-                 MessageBoxResult result11 =
-                    MessageBox.Show("Do you want to remove <" + folderName1 + "> folder", "Remove",
+                 MessageBoxResult result =
+                    MessageBox.Show("Do you want to remove <" + selectedFolderName_ + "> folder", "Remove",
                                        MessageBoxButton.YesNo, MessageBoxImage.Question);
-                 if (result11 == MessageBoxResult.Yes)
+                 if (result == MessageBoxResult.Yes)
                  {
                      if (!bgw_putIntoLogEntries.IsBusy)
                          bgw_putIntoLogEntries.RunWorkerAsync(GlobalConstFile.FlickrUploader_UserEmail + "  folder removed " + DateTime.Now);
 
-                     string query1 = "delete from folderAndAccountInfo where folderOrUserName='" + folderName1.Replace("'", "''") + "' and folderFullPath='" + fullPath1.Replace("'", "''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "'";
-                     int returnQuery1 = pbmSqliteHelper.insertDeleteUpdateQuery(query1);
+                     string query = "delete from folderAndAccountInfo where folderOrUserName='" + selectedFolderName_.Replace("'", "''") + "' and folderFullPath='" + fullFolderPathToShow.Replace("'", "''") + "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "'";
+                     int deletedRows = pbmSqliteHelper.insertDeleteUpdateQuery(query);
                      // The tile list is reloaded only when exactly one row was deleted. Zero or
                      // several matching rows leave the display as it is.
-                     if (returnQuery1 == 1)
+                     if (deletedRows == 1)
                      {
                          mainFrm.GetAddedFolders_exist("folder");
                          GlobalConstFile.ShouldEnable = true;
@@ -1411,7 +1392,7 @@ namespace FlickrUploader
              try
              {
                  string query = "Update folderAndAccountInfo set uploadSubFolder=1 where folderFullPath='" + this.fullFolderPathToShow.Replace("'","''")+ "' and appUserEmail='" + GlobalConstFile.FlickrUploader_UserEmail + "'";
-                 Int32 returnvalue = pbmSqliteHelper.insertDeleteUpdateQuery(query);
+                 pbmSqliteHelper.insertDeleteUpdateQuery(query);
              }
              catch (Exception ex)
              {
